@@ -283,7 +283,7 @@ namespace EVDERIADataManager
 
                 foreach (FurnitureLibraryConfiguration cfg in Libraries)
                 {
-                    if (cfg.LoadMode == DownloadMode.PrefetchDownload && !string.IsNullOrEmpty(cfg.status))
+                    if (cfg.LoadMode == DownloadMode.PreDownload && !string.IsNullOrEmpty(cfg.status))
                     {
                         if (cfg.status.StartsWith("Will") || cfg.status.StartsWith("Update"))
                         {

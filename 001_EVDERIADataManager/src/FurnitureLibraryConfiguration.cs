@@ -5,18 +5,6 @@ using System.IO;
 namespace EVDERIADataManager
 {
     /// <summary>
-    /// Members are stored by name in the saved XML, so renaming one stops existing files from
-    /// loading. PreDownload is 0, the default of an unset field.
-    /// </summary>
-    public enum DownloadMode
-    {
-        PreDownload,
-        OnDemandDownload,
-        NotDownloaded,
-        NotSet
-    }
-
-    /// <summary>
     /// Only the seven DataMember properties are saved, in their Order. DataContractSerializer
     /// creates instances without running constructors or field initializers. It assigns the saved
     /// values through the setters, so a loaded entry with a catalog code reports IsChanged as true.

@@ -161,11 +161,11 @@ namespace ZendeNia
             SelectedUnit = Unit.Inches;
             toc = new ObservableCollection<FurnitureLibrary>();
 
-            // Libraries marked Unselected are skipped, and invalid ones are neither shown nor
+            // Libraries marked NotDownloaded are skipped, and invalid ones are neither shown nor
             // registered.
             foreach (EVDERIADataManager.FurnitureLibraryConfiguration lc in Program.EVDERIAConfig.LibraryConfigurations)
             {
-                if (lc.LoadMode == EVDERIADataManager.DownloadMode.Unselected)
+                if (lc.LoadMode == EVDERIADataManager.DownloadMode.NotDownloaded)
                     continue;
                 FurnitureLibrary flTemp = new FurnitureLibrary(lc);
                 if (flTemp.IsValid)
@@ -305,7 +305,7 @@ namespace ZendeNia
 
                 foreach (EVDERIADataManager.FurnitureLibraryConfiguration lc in Program.EVDERIAConfig.LibraryConfigurations)
                 {
-                    if (lc.LoadMode == EVDERIADataManager.DownloadMode.Unselected)
+                    if (lc.LoadMode == EVDERIADataManager.DownloadMode.NotDownloaded)
                         continue;
                     FurnitureLibrary flTemp = new FurnitureLibrary(lc);
                     if (flTemp.IsValid)

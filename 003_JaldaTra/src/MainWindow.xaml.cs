@@ -437,9 +437,9 @@ namespace JaldaTra
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             status = "Status: Checking for updates...";
-            // Mixed makes OnHeaderDLModeChanged return early, which matters here because libraries
+            // NotSet makes OnHeaderDLModeChanged return early, which matters here because libraries
             // is still null at this point.
-            HeaderDLMode = DownloadMode.Mixed;
+            HeaderDLMode = DownloadMode.NotSet;
             libraries=new ObservableCollection<FurnitureLibraryConfiguration>(Configuration.LibraryConfigurations);
             if (!Configuration.AlwaysShowStartFirst)
             {
@@ -484,7 +484,7 @@ namespace JaldaTra
 
         private void OnHeaderDLModeChanged()
         {
-            if (HeaderDLMode == DownloadMode.Mixed) {
+            if (HeaderDLMode == DownloadMode.NotSet) {
                 return;
             }
             foreach (FurnitureLibraryConfiguration lib in libraries) {
@@ -525,23 +525,23 @@ namespace JaldaTra
         private void OnRadioChanged(object sender, RoutedEventArgs e) {
             Configuration.GetStatus();
             TotalDownload = Configuration.TotalDownloadSize;
-            // The header mode drops to Mixed only when the radio checked in a row differs from the
+            // The header mode drops to NotSet only when the radio checked in a row differs from the
             // mode the header holds. The size is recalculated first so the button title can switch
             // between its two texts.
             switch (HeaderDLMode) {
-                case DownloadMode.Pre:
+                case DownloadMode.PreDownload:
                     RadioButton rbp = sender as RadioButton;
                     if (rbp != null && rbp.Name != "RadioButtonPreDownload") {
                         if (rbp.IsChecked != null && (bool)rbp.IsChecked) {
-                            HeaderDLMode = DownloadMode.Mixed;
+                            HeaderDLMode = DownloadMode.NotSet;
                         }
                     }
                     break;
-                case DownloadMode.OnDemand:
+                case DownloadMode.OnDemandDownload:
                     RadioButton rbd = sender as RadioButton;
                     if (rbd != null && rbd.Name != "RadioButtonOnDemandDownload") {
                         if (rbd.IsChecked != null && (bool)rbd.IsChecked ) {
-                            HeaderDLMode = DownloadMode.Mixed;
+                            HeaderDLMode = DownloadMode.NotSet;
                         }
                     }
                     break;
@@ -549,7 +549,7 @@ namespace JaldaTra
                     RadioButton rbn = sender as RadioButton;
                     if (rbn != null && rbn.Name != "RadioButtonNotDownloaded") {
                         if (rbn.IsChecked != null && (bool)rbn.IsChecked ) {
-                            HeaderDLMode = DownloadMode.Mixed;
+                            HeaderDLMode = DownloadMode.NotSet;
                         }
                     }
                     break;
@@ -614,7 +614,7 @@ namespace JaldaTra
             if (Configuration.UseDVDMode) {
                 int OnDemandCount = 0;
                 foreach (FurnitureLibraryConfiguration lib in Configuration.Libraries) {
-                    if (lib.LoadMode == DownloadMode.OnDemand) {
+                    if (lib.LoadMode == DownloadMode.OnDemandDownload) {
                         OnDemandCount++;
                     }
                 }
@@ -665,9 +665,9 @@ namespace JaldaTra
             }
             foreach (FurnitureLibraryConfiguration lib in libraries)
             {
-                // Mixed is handled like NotDownloaded here: all three local files are removed.
+                // NotSet is handled like NotDownloaded here: all three local files are removed.
                 // Clearing 3D removes only the 3D file.
-                if (lib.LoadMode == DownloadMode.NotDownloaded || lib.LoadMode == DownloadMode.Mixed)
+                if (lib.LoadMode == DownloadMode.NotDownloaded || lib.LoadMode == DownloadMode.NotSet)
                 {
                     if (File.Exists(Configuration.GetSifFileName(lib.CatalogCode)))
                     {
@@ -813,10 +813,10 @@ namespace JaldaTra
                     }
                     if (downloadQueue.Count == 0) break;
                     curLib = downloadQueue.Dequeue();
-                    // NotDownloaded and Mixed libraries are dequeued without any files being
+                    // NotDownloaded and NotSet libraries are dequeued without any files being
                     // queued, but they stay in curLib. The next pass, with fileQueue still empty,
                     // then marks them "Done".
-                    if (curLib.LoadMode == DownloadMode.NotDownloaded || curLib.LoadMode == DownloadMode.Mixed)
+                    if (curLib.LoadMode == DownloadMode.NotDownloaded || curLib.LoadMode == DownloadMode.NotSet)
                         continue;
 
                     curLib.status = "Downloading";
@@ -841,7 +841,7 @@ namespace JaldaTra
                         ddload = new Uri(baseuri, new Uri(curLib.ZipSIFFileName, UriKind.Relative));
                         break;
                     case"2d":
-                        if (curLib.LoadMode == DownloadMode.Pre)
+                        if (curLib.LoadMode == DownloadMode.PreDownload)
                         {
                             curLib.status = "Downloading 2D";
                             ddload = new Uri(baseuri, new Uri(curLib.Zip2DFileName, UriKind.Relative));
@@ -855,7 +855,7 @@ namespace JaldaTra
                         }
                             break;
                     case "3d":
-                        if (curLib.LoadMode == DownloadMode.Pre && curLib.Include3D)
+                        if (curLib.LoadMode == DownloadMode.PreDownload && curLib.Include3D)
                         {
                             curLib.status = "Downloading 3D";
                             ddload = new Uri(baseuri, new Uri(curLib.Zip3DFileName, UriKind.Relative));
@@ -877,8 +877,8 @@ namespace JaldaTra
                     // 2 entries queued. A Pre library without 3D stops after the 2D file, which
                     // leaves 1. A full Pre download leaves 0.
                     if (fileQueue.Count == 0 || (
-                        (curLib.LoadMode == DownloadMode.OnDemand && fileQueue.Count == 2)
-                        || (curLib.LoadMode == DownloadMode.Pre && !curLib.Include3D && fileQueue.Count == 1)
+                        (curLib.LoadMode == DownloadMode.OnDemandDownload && fileQueue.Count == 2)
+                        || (curLib.LoadMode == DownloadMode.PreDownload && !curLib.Include3D && fileQueue.Count == 1)
                         )) {
                         if( downloadQueue.Count == 0 ) {
                             oncompletion = () => {

@@ -275,7 +275,7 @@ namespace EVDERIADataManager
                 double dsize = 0;
                 foreach (FurnitureLibraryConfiguration fcfg in this.Libraries)
                 {
-                    if (fcfg.LoadMode == DownloadMode.InstallAtStart && !string.IsNullOrEmpty(fcfg.status))
+                    if (fcfg.LoadMode == DownloadMode.PreDownload && !string.IsNullOrEmpty(fcfg.status))
                     {
                         if (fcfg.status.StartsWith("Will") || fcfg.status.StartsWith("Update"))
                         {
