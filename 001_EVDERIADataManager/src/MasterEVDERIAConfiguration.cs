@@ -157,7 +157,7 @@ namespace EVDERIADataManager
 
                 using( var srdr = File.Open( pCfgPath, FileMode.Open, FileAccess.Read ) )
                 {
-                    var ser = new DataContractSerializer( typeof(MasterEVDERIAConfiguration), lst );
+                    var ser = new DataContractSerializer( typeof(EVDERIAConfiguration), lst );
                     result = ser.ReadObject( srdr ) as MasterEVDERIAConfiguration;
                 }
             }
