@@ -20,6 +20,8 @@ namespace EVDERIADataManager.Tests
         public DataManagerTests()
         {
             Directory.CreateDirectory(dir);
+            // New settings make their default folders in local application data: keep them in dir.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
             EVDERIAConfiguration.cfgPath = Path.Combine(dir, "EVDERIAConfiguration.xml");
         }
 

@@ -8,7 +8,6 @@ using System;
 using System.ComponentModel;
 using EVDERIADataManager;
 using System.Windows.Threading;
-using FurnitureContent;
 using GongSolutions.Wpf.DragDrop;
 using System.Windows.Data;
 

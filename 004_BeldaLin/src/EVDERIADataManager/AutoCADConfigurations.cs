@@ -1,4 +1,3 @@
-using EVDERIADataManager.Settings;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using System.Windows.Controls;

@@ -521,9 +521,10 @@ namespace EVDERIADataManager
 
         public virtual void OnPropertyChanged(string propertyName)
         {
-            // Relies on PropertyChanged starting with an empty handler; without that initialiser
-            // this would throw when there are no subscribers.
-            PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            // Loading settings builds the object without its field initialisers, so PropertyChanged
+            // can be null here.
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #endregion
