@@ -171,7 +171,7 @@ namespace ZendeNia
 
         public FurnitureLibrary(EVDERIADataManager.FurnitureLibraryConfiguration flConfig)
         {
-            string path;
+            Stream path;
             string line;
             string[] tokens = null;
             string code = "";
