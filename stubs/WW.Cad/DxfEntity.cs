@@ -13,7 +13,7 @@ namespace WW.Cad.Model.Entities
     }
 
     /// <summary>
-    /// A TEXT entity.
+    /// A TEXT entity, or an ATTDEF: an attribute definition is a kind of text entity.
     /// </summary>
     public class DxfText : DxfEntity
     {

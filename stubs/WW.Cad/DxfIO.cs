@@ -10,7 +10,8 @@ namespace WW.Cad.IO
     public static class DwgReader
     {
         /// <summary>
-        /// Each group code 0 starts a new entity; TEXT entities become DxfText.
+        /// Each group code 0 starts a new entity; TEXT and ATTDEF entities become DxfText, each keeping
+        /// its lines as read.
         /// </summary>
         public static DxfModel Read(string filename)
         {
@@ -21,7 +22,8 @@ namespace WW.Cad.IO
             {
                 if (entity == null || lines[i].Trim() == "0")
                 {
-                    entity = lines[i + 1].Trim() == "TEXT" ? new DxfText() : new DxfEntity();
+                    string type = lines[i + 1].Trim();
+                    entity = type == "TEXT" || type == "ATTDEF" ? new DxfText() : new DxfEntity();
                     model.Entities.Add(entity);
                 }
                 entity.Lines.Add(lines[i]);

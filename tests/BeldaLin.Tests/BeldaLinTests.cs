@@ -18,9 +18,9 @@ namespace BeldaLin.Tests
 
         const string Toc = "X=Office Seating\nSL=Chairs\nSL=   Task\nPN=C100\nSL=         Deep\nPN=C200\nSL=   Guest\nPN=C300\nPN=C100\nSL=Tables\nPN=T100\n";
         const string Products = "PN=C100\nPD=Task chair\nDH=18\nPV=C100P\n3D=C1003\nGC=GEN1\nNT=2\nPN=C200\nPD=Deep seat\nPN=C300\nPN=T100\n";
-        // A drawing as ASCII DXF: one TEXT entity between two others.
+        // A drawing as ASCII DXF: a TEXT and the block's ATTDEF between two other entities.
         const string Head = "0\nSECTION\n2\nENTITIES\n0\nLINE\n8\n0\n10\n0.0\n11\n5.0\n";
-        const string Text = "0\nTEXT\n8\n0\n1\nC100\n";
+        const string Text = "0\nTEXT\n8\n0\n1\nC100\n0\nATTDEF\n8\n0\n1\n18\n2\nDEFAULTHEIGHT\n";
         const string Tail = "0\nCIRCLE\n8\n0\n40\n2.5\n0\nENDSEC\n0\nEOF\n";
 
         public BeldaLinTests()
@@ -127,7 +127,7 @@ namespace BeldaLin.Tests
         }
 
         [Fact]
-        public void SavedDrawingIsRenamedInTheChosenTypeWithoutItsText()
+        public void SavedDrawingIsRenamedInTheChosenTypeWithoutItsTextOrAttributeDefinitions()
         {
             Product c100 = Load("ABC").ProductMap["C100"];
             string temp = Path.Combine(dir, "temp");
