@@ -461,8 +461,8 @@ namespace JaldaTra
         private void TabControl_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
             // Index 2 is the Libraries tab in the XAML order, so reordering the tabs means
-            // updating this number.
-            if( (e.Source as TabControl).SelectedIndex != 2 )
+            // updating this number. The event also bubbles up from the lists inside the tabs.
+            if( e.Source != sender || (e.Source as TabControl).SelectedIndex != 2 )
             {
                 return;
             }
@@ -1061,6 +1061,7 @@ namespace JaldaTra
 
             string mcfgFile = Path.Combine(Configuration.LocalLibraryLocation, "MasterEVDERIAConfiguration.xml");
             status = "Status: Checking for updates...";
+            IsNotBusy = false;
             // The master configuration is written into the local library folder and read back from
             // there once the download finishes.
             oncompletion= () =>
