@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
@@ -159,7 +160,7 @@ namespace EVDERIADataManager
                 // Drops the first character and parses the rest, so Version must look like
                 // "R19.1". For example, 19.1 selects ZendeNia19.dll, anything below 19 selects
                 // the unsuffixed name, and 21 or above selects ZendeNia21.dll.
-                double vnum = Convert.ToDouble(Version.Substring(1));
+                double vnum = Convert.ToDouble(Version.Substring(1), CultureInfo.InvariantCulture);
                 if (vnum < 19)
                 {
                     return "ZendeNia.dll";
@@ -264,12 +265,15 @@ namespace EVDERIADataManager
                     return;
                 }
 
-                key2.SetValue("DESCRIPTION", "Renlelia EVDERIA Module");
-                // AutoLoad chooses between the LoadOnStart and DoNotLoad flags. MANAGED = 1 marks
-                // the loader as a .NET assembly.
-                key2.SetValue("LOADCTRLS", AutoLoad ? AutoCADConfiguration.LoadOnStart : DoNotLoad);
-                key2.SetValue("LOADER", Path.Combine(dllLocation, dllName));
-                key2.SetValue("MANAGED", 1);
+                using (key2)
+                {
+                    key2.SetValue("DESCRIPTION", "Renlelia EVDERIA Module");
+                    // AutoLoad chooses between the LoadOnStart and DoNotLoad flags. MANAGED = 1 marks
+                    // the loader as a .NET assembly.
+                    key2.SetValue("LOADCTRLS", AutoLoad ? AutoCADConfiguration.LoadOnStart : DoNotLoad);
+                    key2.SetValue("LOADER", Path.Combine(dllLocation, dllName));
+                    key2.SetValue("MANAGED", 1);
+                }
             }
             catch (Exception ex)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -87,10 +88,14 @@ namespace EVDERIADataManager
 
         /// <summary>
         /// Recomputes baseuri from the current settings without creating folders or a client. With
-        /// no disc path set, it uses the web location whatever UseDVDMode says.
+        /// no disc path set, it uses the web location whatever UseDVDMode says. The web location
+        /// gets a trailing separator, as in SetupWebClient, so relative paths resolve beneath it.
         /// </summary>
         public Uri ResetBaseuri()
         {
+            if (!WebLibraryLocation.EndsWith("/") && !WebLibraryLocation.EndsWith("\\"))
+                WebLibraryLocation += WebLibraryLocation.ToUpper().StartsWith("HTTP") ? "/" : "\\";
+
             if (string.IsNullOrEmpty(DvdLocation))
             {
                 baseuri = new Uri(WebLibraryLocation);
@@ -378,18 +383,20 @@ namespace EVDERIADataManager
         }
 
         /// <summary>
-        /// Raised for async downloads only; it runs the callbacks stored by the most recent
-        /// LoadDrawingAsync.
+        /// Raised for async downloads only; it runs the callbacks that LoadDrawingAsync handed on
+        /// with that download.
         /// </summary>
         private void client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            Tuple<Action, Action<string>> callbacks = (Tuple<Action, Action<string>>)e.UserState;
+
             if (e.Cancelled || e.Error != null)
             {
-                onfail(e.Error.ToString());
+                callbacks.Item2(e.Error.ToString());
                 return;
             }
 
-            oncompletion();
+            callbacks.Item1();
         }
 
 
@@ -474,7 +481,7 @@ namespace EVDERIADataManager
 
         /// <summary>
         /// Same steps as LoadDrawing, but it returns at once and the copy happens in the completion
-        /// callback. The callbacks live in fields, so each call replaces those of the previous one.
+        /// callback. The callbacks go with the download, so a later call cannot replace them.
         /// </summary>
         private void LoadDrawingAsync(string dname, string zipfn, string dziploc, FurnitureLibraryConfiguration fcfg)
         {
@@ -538,7 +545,7 @@ namespace EVDERIADataManager
                         MessageBox.Show("Could not download file.\r\n" + msg, "Renlelia EVDERIA");
                     };
 
-                    client.DownloadFileAsync(fileuri, zpath);
+                    client.DownloadFileAsync(fileuri, zpath, Tuple.Create(oncompletion, onfail));
                 }
                 catch (Exception ex)
                 {
@@ -758,9 +765,10 @@ namespace EVDERIADataManager
 
                 foreach (string key1name in key1.GetSubKeyNames())
                 {
-                    // Key names look like "R19.1". Versions below 18 are skipped, and a name that
-                    // does not parse throws and ends the scan.
-                    if (Convert.ToDouble(key1name.Substring(1)) >= 18.0)
+                    // Key names look like "R19.1". Versions below 18, and names that do not parse,
+                    // are skipped.
+                    double version;
+                    if (double.TryParse(key1name.Substring(1), NumberStyles.Float, CultureInfo.InvariantCulture, out version) && version >= 18.0)
                     {
                         RegistryKey key2 = key1.OpenSubKey(key1name);
 

@@ -136,8 +136,8 @@ namespace EVDERIADataManager
         }
 
         /// <summary>
-        /// A missing file yields a new default configuration, which is not written to disk. If the
-        /// file's root is not a MasterEVDERIAConfiguration, the cast gives null.
+        /// A missing file yields a new default configuration, which is not written to disk. The
+        /// file's root must be a MasterEVDERIAConfiguration, as Write saves it.
         /// </summary>
         public static MasterEVDERIAConfiguration LoadConfiguration( string pCfgPath )
         {
@@ -157,7 +157,7 @@ namespace EVDERIADataManager
 
                 using( var srdr = File.Open( pCfgPath, FileMode.Open, FileAccess.Read ) )
                 {
-                    var ser = new DataContractSerializer( typeof(EVDERIAConfiguration), lst );
+                    var ser = new DataContractSerializer( typeof(MasterEVDERIAConfiguration), lst );
                     result = ser.ReadObject( srdr ) as MasterEVDERIAConfiguration;
                 }
             }

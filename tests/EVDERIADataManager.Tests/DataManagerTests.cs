@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -139,6 +141,11 @@ namespace EVDERIADataManager.Tests
             cfg.GetStatus();
             Assert.Equal("Active", cfg.GetLibrary("CD").status);
             Assert.Equal(0, cfg.TotalDownloadSize);
+
+            // A master location without a trailing slash still holds the drawings beneath it.
+            master.WebLibraryLocation = "http://127.0.0.1/EVDERIA/Catalogs";
+            cfg.Merge(master);
+            Assert.Equal("http://127.0.0.1/EVDERIA/Catalogs/CD2d/Y1.zip", new Uri(cfg.ResetBaseuri(), "CD2d/Y1.zip").AbsoluteUri);
         }
 
         [Fact]
@@ -169,6 +176,45 @@ namespace EVDERIADataManager.Tests
             Assert.Equal("model Y1", File.ReadAllText(cfg.Get3dDrawing("Y1", "Y1_3", "CD")));
         }
 
+        /// <summary>Holds what is posted to it, as a busy window's dispatcher does.</summary>
+        class QueueContext : SynchronizationContext
+        {
+            public readonly Queue<Action> Posted = new Queue<Action>();
+            public override void Post(SendOrPostCallback d, object state) { lock (Posted) Posted.Enqueue(() => d(state)); }
+        }
+
+        [Fact]
+        public void CompanionDrawingsFetchedBackToBackBothArrive()
+        {
+            string catalog = Path.Combine(dir, "catalog");
+            foreach (string name in new[] { "Y1", "Y2" })
+            {
+                Zip(Path.Combine(catalog, "CD2d", name + ".zip"), name + ".dwg", "plan " + name);
+                Zip(Path.Combine(catalog, "CD3d", name + "_3.zip"), name + "_3.dwg", "model " + name);
+            }
+            EVDERIAConfiguration cfg = Settings(new FurnitureLibraryConfiguration("CD", "Desks", "01/01/2026", DownloadMode.OnDemandDownload, true));
+
+            // The second fetch starts after the first finished but before its completion ran.
+            QueueContext context = new QueueContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                cfg.Get2dDrawing("Y1", "Y1_3", "CD");
+                cfg.Get2dDrawing("Y2", "Y2_3", "CD");
+                for (int i = 0; i < 100 && context.Posted.Count < 2; i++)
+                    Thread.Sleep(100);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
+            while (context.Posted.Count > 0)
+                context.Posted.Dequeue()();
+
+            Assert.True(HasEntry(cfg.Get3dFileName("CD"), "Y1_3.dwg"));
+            Assert.True(HasEntry(cfg.Get3dFileName("CD"), "Y2_3.dwg"));
+        }
+
         [Fact]
         public void SetAutoLoadRegistersThePlugIn()
         {
@@ -191,6 +237,19 @@ namespace EVDERIADataManager.Tests
             acad.SetAutoLoad("/opt/evderia");
             using (RegistryKey app = Registry.LocalMachine.OpenSubKey(VersionKey + @"\acad-t001\Applications\ZendeNia"))
                 Assert.Equal(16, app.GetValue("LOADCTRLS"));
+
+            // A culture with a decimal comma still reads "R19.1" as release 19.1.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                acad.Version = "R19.1";
+                Assert.Equal("ZendeNia19.dll", acad.dllName);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
