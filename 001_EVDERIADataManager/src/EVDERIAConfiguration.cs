@@ -551,7 +551,8 @@ namespace EVDERIADataManager
                 {
                     MessageBox.Show("There was a problem downloading the file.\r\n" + ex.Message, "Renlelia EVDERIA");
 
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached)
+                        System.Diagnostics.Debugger.Break();
                     return;
                 }
 
@@ -561,7 +562,7 @@ namespace EVDERIADataManager
 
         /// <summary>
         /// Returns the path of dname.dwg extracted to TempLocation, or null when on-demand loading
-        /// fails. In on-demand mode it also starts fetching the matching 3D drawing in the
+        /// fails or the local archive lacks it. In on-demand mode it also starts fetching the matching 3D drawing in the
         /// background, so a later Get3dDrawing finds it locally.
         /// </summary>
         public string Get2dDrawing(string dname, string dname3d, string CatCode)
@@ -603,6 +604,9 @@ namespace EVDERIADataManager
             {
                 using (ZipFile zip = ZipFile.Read(zpath2d))
                 {
+                    if (zip[dname + ".dwg"] == null)
+                        return (null);
+
                     zip[dname + ".dwg"].Extract(TempLocation);
 
                     filepath = Path.Combine(TempLocation, dname + ".dwg");
@@ -654,6 +658,9 @@ namespace EVDERIADataManager
             {
                 using (ZipFile zip = ZipFile.Read(zpath))
                 {
+                    if (zip[dname3d + ".dwg"] == null)
+                        return (null);
+
                     zip[dname3d + ".dwg"].Extract(TempLocation);
 
                     filepath = Path.Combine(TempLocation, dname3d + ".dwg");

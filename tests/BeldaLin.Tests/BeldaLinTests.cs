@@ -143,6 +143,11 @@ namespace BeldaLin.Tests
             // Neither type chosen: nothing is saved.
             Program.SaveType = null;
             Assert.Null(c100.Get2d());
+
+            // A drawing missing from the installed archive gives none.
+            Zip(Path.Combine(dir, "local", "ABC3d.zip"), "OTHER.dwg", Head + Tail);
+            Program.SaveType = "Dwg";
+            Assert.Null(c100.Get3d());
         }
     }
 }

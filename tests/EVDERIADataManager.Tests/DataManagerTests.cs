@@ -162,6 +162,7 @@ namespace EVDERIADataManager.Tests
 
             Assert.Equal("plan X1", File.ReadAllText(cfg.Get2dDrawing("X1", "X1_3", "AB")));
             Assert.Equal("model X1", File.ReadAllText(cfg.Get3dDrawing("X1", "X1_3", "AB")));
+            Assert.Null(cfg.Get2dDrawing("X9", "X9_3", "AB"));
 
             string plan = cfg.Get2dDrawing("Y1", "Y1_3", "CD");
             Assert.Equal(Path.Combine(cfg.TempLocation, "Y1.dwg"), plan);

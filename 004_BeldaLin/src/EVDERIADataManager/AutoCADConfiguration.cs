@@ -165,12 +165,15 @@ namespace EVDERIADataManager
 
                 if (acadkey == null) return;
 
-                acadkey.SetValue("DESCRIPTION", "Renlelia EVDERIA Module");
-                // LOADCTRLS is the only value that depends on AutoLoad. The other three values are
-                // written the same way each time.
-                acadkey.SetValue("LOADCTRLS", AutoLoad ? LoadOnStart : DoNotLoad);
-                acadkey.SetValue("LOADER", System.IO.Path.Combine(dllLocation, dllName));
-                acadkey.SetValue("MANAGED", 1);
+                using (acadkey)
+                {
+                    acadkey.SetValue("DESCRIPTION", "Renlelia EVDERIA Module");
+                    // LOADCTRLS is the only value that depends on AutoLoad. The other three values
+                    // are written the same way each time.
+                    acadkey.SetValue("LOADCTRLS", AutoLoad ? LoadOnStart : DoNotLoad);
+                    acadkey.SetValue("LOADER", System.IO.Path.Combine(dllLocation, dllName));
+                    acadkey.SetValue("MANAGED", 1);
+                }
             }
             catch (Exception ex)
             {

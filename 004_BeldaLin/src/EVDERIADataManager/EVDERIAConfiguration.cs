@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml;
 using System.ComponentModel;
+using System.Globalization;
 
 using System.Net;
 using System.Diagnostics;
@@ -95,10 +96,12 @@ namespace EVDERIADataManager
 
         /// <summary>
         /// When DvdLocation is empty, this returns the web location without checking UseDVDMode.
-        /// The web location keeps whatever trailing separator SetupWebClient gave it.
+        /// The web location gets a trailing separator, as in SetupWebClient, if it has none.
         /// </summary>
         public Uri ResetBaseuri()
         {
+            if (!WebLibraryLocation.EndsWith("/") && !WebLibraryLocation.EndsWith("\\"))
+                WebLibraryLocation += WebLibraryLocation.ToUpper().StartsWith("HTTP") ? "/" : "\\";
             if (string.IsNullOrEmpty(DvdLocation))
             {
                 baseuri = new Uri(WebLibraryLocation);
@@ -343,15 +346,16 @@ namespace EVDERIADataManager
 
         /// <summary>
         /// If the download was cancelled or failed, onfail receives the error text; otherwise
-        /// oncompletion runs. Both must have been assigned before this handler fires.
+        /// oncompletion runs. Both come with the download, as LoadDrawingAsync handed them on.
         /// </summary>
         void client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            Tuple<Action, Action<string>> callbacks = (Tuple<Action, Action<string>>)e.UserState;
             if (e.Cancelled || e.Error != null)
             {
-                onfail.Invoke(e.Error.ToString());
+                callbacks.Item2.Invoke(e.Error.ToString());
             }else 
-                oncompletion.Invoke();
+                callbacks.Item1.Invoke();
         }
 
         /// <summary>
@@ -452,10 +456,10 @@ namespace EVDERIADataManager
                     Uri source = new Uri(baseuri, new Uri(dziploc, UriKind.Relative));
                     try
                     {
-                        // oncompletion and onfail are fields shared by every call.
-                        // client_DownloadFileCompleted invokes whichever pair was assigned last.
+                        // oncompletion and onfail go with this download to client_DownloadFileCompleted.
                         // The completion action copies only the entry named dname + ".dwg" into
-                        // the local archive and then deletes the temporary zip.
+                        // the local archive, reopened since zip is disposed by then, and then
+                        // deletes the temporary zip.
                         oncompletion = new Action(() =>
                             {
                                 using (ZipFile tempzip = ZipFile.Read(zpath))
@@ -466,10 +470,11 @@ namespace EVDERIADataManager
                                         return;
                                     }
                                     ZipEntry ze = tempzip[dname + ".dwg"];
+                                    using (ZipFile target = ZipFile.Read(zipfn))
                                     using (var sr = ze.OpenReader())
                                     {
-                                        zip.AddEntry(ze.FileName, sr);
-                                        zip.Save(zipfn);
+                                        target.AddEntry(ze.FileName, sr);
+                                        target.Save(zipfn);
                                     }
                                 }
                                 CleanTemp(zpath);
@@ -479,12 +484,13 @@ namespace EVDERIADataManager
                                 MessageBox.Show("Could not download file.\r\n" + msg, "Renlelia EVDERIA");
                                 return;
                             });
-                        client.DownloadFile(source, zpath);
+                        client.DownloadFileAsync(source, zpath, Tuple.Create(oncompletion, onfail));
                     }
                     catch (Exception e)
                     {
                         MessageBox.Show("There was a problem downloading the file.\r\n" + e.Message, "Renlelia EVDERIA");
-                        Debugger.Break();
+                        if (Debugger.IsAttached)
+                            Debugger.Break();
                         return;
                     }
                 }
@@ -520,7 +526,7 @@ namespace EVDERIADataManager
         /// <summary>
         /// In on-demand mode, the 2D drawing is fetched if needed, then the 3D companion is
         /// requested. In any other mode, the 2D archive is expected to exist already, and a missing
-        /// entry makes zip[tdwg] null.
+        /// entry returns null.
         /// </summary>
         public string Get2dDrawing(string dname, string dname3d, string CatCode)
         {
@@ -559,6 +565,8 @@ namespace EVDERIADataManager
             using (ZipFile zip = ZipFile.Read(zipfn))
             {
                 ZipEntry ze = zip[tdwg];
+                if (ze == null)
+                    return null;
                 ze.Extract(TempLocation);
                 return ProcessFile(tfile);
             }
@@ -604,6 +612,8 @@ namespace EVDERIADataManager
             using (ZipFile zip = ZipFile.Read(zipfn))
             {
                 ZipEntry ze = zip[dname3d + ".dwg"];
+                if (ze == null)
+                    return null;
                 ze.Extract(TempLocation);
                 return ProcessFile(tfile3d);
             }
@@ -701,10 +711,9 @@ namespace EVDERIADataManager
                 foreach (string version in AcadKey.GetSubKeyNames())
                 {
                     // The first character of the subkey name is dropped before parsing, and
-                    // versions below 18 are skipped. A name that doesn't parse throws and ends the
-                    // whole scan.
-                    double vnum = Convert.ToDouble(version.Substring(1));
-                    if (vnum < 18)
+                    // versions below 18, or names that don't parse, are skipped.
+                    double vnum;
+                    if (!double.TryParse(version.Substring(1), NumberStyles.Float, CultureInfo.InvariantCulture, out vnum) || vnum < 18)
                     {
                         continue;
                     }
