@@ -42,9 +42,10 @@ namespace ZendeNia
 
                         case "QUANTITY":
                             Quantity = (ar as DBText).TextString;
-                            // Convert.ToInt32 throws FormatException when the QUANTITY text is not
-                            // a whole number, so one such attribute aborts the caller.
-                            qty = Convert.ToInt32(Quantity);
+                            // A QUANTITY text that is not a whole number counts as 0, as an absent
+                            // one does.
+                            int parsed;
+                            qty = int.TryParse(Quantity, out parsed) ? parsed : 0;
                             break;
 
                         case "DEFAULTHEIGHT":

@@ -34,9 +34,10 @@ namespace ZendeNia
         protected override bool Update()
         {
             BlockReference br = this.Entity as BlockReference;
-            // Rotation is the angle from the WCS X axis to the current UCS X axis plus the angle
-            // the user entered, so an input of 0 lines the block up with the UCS.
-            br.Rotation = (new Vector3d(1.0, 0.0, 0.0)).GetAngleTo(_ucs.CoordinateSystem3d.Xaxis)+ _deltaAngle;
+            // Rotation is the angle, counterclockwise about Z, from the WCS X axis to the current
+            // UCS X axis plus the angle the user entered, so an input of 0 lines the block up with
+            // the UCS.
+            br.Rotation = (new Vector3d(1.0, 0.0, 0.0)).GetAngleTo(_ucs.CoordinateSystem3d.Xaxis, new Vector3d(0.0, 0.0, 1.0))+ _deltaAngle;
             if (br.AttributeCollection.Count > 0)
             {
                 foreach (ObjectId id in br.AttributeCollection)

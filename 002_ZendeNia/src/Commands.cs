@@ -231,7 +231,7 @@ namespace ZendeNia
                         // other blocks or placed in paper space are not.
                         foreach (ObjectId id in bRec)
                         {
-                            using (Entity ent = trans.GetObject(id, OpenMode.ForWrite, false) as Entity)
+                            using (Entity ent = trans.GetObject(id, OpenMode.ForRead, false) as Entity)
                             {
                                 if (ent is BlockReference)
                                 {
@@ -243,6 +243,10 @@ namespace ZendeNia
                                     if (Program.Libraries.ContainsKey(av.CatCode) && Program.Libraries[av.CatCode].ProductMap.ContainsKey(av.PartNumber))
                                     {
                                         av.Description = Program.Libraries[av.CatCode].ProductMap[av.PartNumber].Description;
+                                    }
+                                    else
+                                    {
+                                        av.Description = "";
                                     }
 
                                     // add to the collection
@@ -269,10 +273,10 @@ namespace ZendeNia
             foreach (var kvp in partList)
             {
                 // Rounds up to whole packages: 7 pieces with PackageCount 4 give ceil(1.75) = 2.
-                // Every row must be found in the library here or the indexer throws, so the window
-                // only opens once each row has had its Description assigned. A PackageCount of 0
-                // yields infinity, which Convert.ToInt32 rejects.
-                kvp.Value.qty = System.Convert.ToInt32(Math.Ceiling(System.Convert.ToDouble(kvp.Value.qty) / System.Convert.ToDouble(Program.Libraries[kvp.Value.CatCode].ProductMap[kvp.Key].PackageCount)));
+                // A row not found in the loaded libraries keeps its piece count and an empty
+                // description. A PackageCount of 0 yields infinity, which Convert.ToInt32 rejects.
+                if (Program.Libraries.ContainsKey(kvp.Value.CatCode) && Program.Libraries[kvp.Value.CatCode].ProductMap.ContainsKey(kvp.Key))
+                    kvp.Value.qty = System.Convert.ToInt32(Math.Ceiling(System.Convert.ToDouble(kvp.Value.qty) / System.Convert.ToDouble(Program.Libraries[kvp.Value.CatCode].ProductMap[kvp.Key].PackageCount)));
             }
 
             // create the window

@@ -191,8 +191,8 @@ namespace ZendeNia
             foreach (var av in contentList)
             {
                 // Only Description is quoted, so it alone may contain commas without splitting the
-                // row. Qty here is the package count.
-                sb.AppendLine(string.Format("{0},{1},{2},{3},{4},\"{5}\"", av.qty, av.Tag, av.MfgCode, av.CatCode, av.PartNumber, av.Description));
+                // row; its own quotes are doubled. Qty here is the package count.
+                sb.AppendLine(string.Format("{0},{1},{2},{3},{4},\"{5}\"", av.qty, av.Tag, av.MfgCode, av.CatCode, av.PartNumber, av.Description.Replace("\"", "\"\"")));
             }
             return sb.ToString();
         }

@@ -298,6 +298,7 @@ namespace ZendeNia
             String dir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(System.IO.Path.Combine(dir, "JaldaTra.exe"));
             process.WaitForExit();
+            process.Dispose();
             try
             {
                 Program.EVDERIAConfig = EVDERIADataManager.EVDERIAConfiguration.LoadConfiguration();

@@ -246,7 +246,7 @@ namespace ZendeNia
                                 {
                                     // parent level up
                                     parsedproductgroup.Parent = parentgroup.Parent;
-                                    parentgroup.Parent.Groups.Add(parsedproductgroup); // add it to grandparent's list
+                                    (parentgroup.Parent == null ? Groups : parentgroup.Parent.Groups).Add(parsedproductgroup); // add it to grandparent's list, or the top
                                 }
                                 else if (parsedproductgroup.level < parentgroup.level)
                                 {
@@ -261,7 +261,7 @@ namespace ZendeNia
                                     else // parent found
                                     {
                                         parsedproductgroup.Parent = parentgroup.Parent; // at the level of parent, so one value less
-                                        parentgroup.Parent.Groups.Add(parsedproductgroup);
+                                        (parentgroup.Parent == null ? Groups : parentgroup.Parent.Groups).Add(parsedproductgroup);
                                     }
                                 }
                                 // The new group is the anchor for the next SL or PN line.
@@ -381,9 +381,9 @@ namespace ZendeNia
                     matched = true;
             }
 
-            // A library matches when a group matches, the search is empty, or its name contains
-            // the text regardless of case.
-            if (matched || String.IsNullOrEmpty(searchString) || name.ToUpper().Contains(searchString.ToUpper()))
+            // A library matches when a group matches, the search is empty, or its name (if it has
+            // one) contains the text regardless of case.
+            if (matched || String.IsNullOrEmpty(searchString) || (name != null && name.ToUpper().Contains(searchString.ToUpper())))
                 matched = true;
 
             Show = matched;

@@ -83,7 +83,7 @@ namespace Autodesk.AutoCAD.EditorInput
         readonly Database database;
         internal Editor(Database db) { database = db; }
 
-        public Matrix3d CurrentUserCoordinateSystem { get { return Matrix3d.Identity; } }
+        public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
 
         public void WriteMessage(string message) { Console.Write(message); }
 
