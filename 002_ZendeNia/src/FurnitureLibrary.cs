@@ -235,6 +235,7 @@ namespace ZendeNia
                                 if (parsedproductgroup.level == 0 || parentgroup == null)
                                 {
                                     // Root Level 0 has no parent so add directly to Groups
+                                    parsedproductgroup.Parent = null;
                                     Groups.Add(parsedproductgroup);
                                 }
                                 else if (parsedproductgroup.level > parentgroup.level)

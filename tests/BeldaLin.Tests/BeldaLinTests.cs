@@ -112,6 +112,18 @@ namespace BeldaLin.Tests
             FurnitureLibrary wxyz = Load("WXYZ");
             Assert.True(wxyz.IsValid);
             Assert.Empty(wxyz.Groups);
+            Assert.False(wxyz.Search("chair"));
+        }
+
+        [Fact]
+        public void TocWithTopGroupsBelowLevelZeroLoads()
+        {
+            // A level-0 group has no parent, so Feet finds no level-1 ancestor above Legs.
+            Zip(Path.Combine(dir, "local", "DEFsif.zip"), "DEF.1", "X=Other\nSL=   Chairs\nSL=      Task\nSL=   Stools\nSL=   Benches\nSL=Desks\nSL=   Tops\nSL=Tables\nSL=      Legs\nSL=   Feet\n", "DEF.2", "");
+            FurnitureLibrary lib = new FurnitureLibrary(new FurnitureLibraryConfiguration("DEF", "Other", "01/01/2026", DownloadMode.PreDownload, true));
+            Assert.Equal(new[] { "Chairs", "Stools", "Benches", "Desks", "Tables", "Feet" }, lib.Groups.Select(g => g.name));
+            Assert.Equal(new[] { "Task" }, Names(lib.Groups[0]));
+            Assert.Equal(new[] { "Tops" }, Names(lib.Groups[3]));
         }
 
         [Fact]

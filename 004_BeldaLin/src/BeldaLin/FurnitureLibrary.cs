@@ -249,19 +249,23 @@ namespace BeldaLin
 
                                 group = new ProductGroup(tokens[1], currentGroup);
 
-                                // Level 0, or no group open yet, always starts a root group. A
-                                // deeper level nests directly under the current group whatever the
-                                // gap, so level 1 followed by level 3 still makes a direct child.
+                                // Level 0, or no group open yet, always starts a root group, with
+                                // no parent. A deeper level nests directly under the current group
+                                // whatever the gap, so level 1 followed by level 3 still makes a
+                                // direct child.
                                 if (group.level == 0 || currentGroup == null)
+                                {
+                                    group.Parent = null;
                                     Groups.Add(group);
+                                }
                                 else if (group.level > currentGroup.level)
                                     currentGroup.Groups.Add(group);
                                 else if (group.level == currentGroup.level)
                                 {
                                     // Same level: the new group becomes a sibling and shares the
-                                    // current group's parent.
+                                    // current group's parent, or is a root beside a root.
                                     group.Parent = currentGroup.Parent;
-                                    currentGroup.Parent.Groups.Add(group);
+                                    (currentGroup.Parent == null ? Groups : currentGroup.Parent.Groups).Add(group);
                                 }
                                 else if (group.level < currentGroup.level)
                                 {
@@ -280,7 +284,7 @@ namespace BeldaLin
                                     else
                                     {
                                         group.Parent = currentGroup.Parent;
-                                        currentGroup.Parent.Groups.Add(group);
+                                        (currentGroup.Parent == null ? Groups : currentGroup.Parent.Groups).Add(group);
                                     }
                                 }
 
@@ -406,9 +410,9 @@ namespace BeldaLin
                     state = true;
             }
 
-            // Also shown when the search string is empty or appears in the library name; both
-            // sides are upper-cased so case is ignored.
-            if (state || string.IsNullOrEmpty(searchString) || name.ToUpper().Contains(searchString.ToUpper()))
+            // Also shown when the search string is empty or appears in the library name, if it has
+            // one; both sides are upper-cased so case is ignored.
+            if (state || string.IsNullOrEmpty(searchString) || (name != null && name.ToUpper().Contains(searchString.ToUpper())))
                 state = true; 
 
 

@@ -200,6 +200,7 @@ namespace BeldaLin
 			// Blocks the UI thread until the manager closes, so the configuration is reread only
 			// after its changes are written.
 			proc.WaitForExit();
+			proc.Dispose();
 
 			try
 			{
