@@ -889,6 +889,10 @@ namespace JaldaTra
                     client.DownloadFileAsync(ddload, locfile);
                 }
             }
+            // Nothing was started: the queues are done, also when their last entries made no
+            // request or the last file failed.
+            if (ddload == null)
+                FinishDownload();
         }
 
         /// <summary>
@@ -912,14 +916,14 @@ namespace JaldaTra
             IsNotBusy = true;
         }
         /// <summary>
-        /// Only the Hours and Minutes components are read. For example, 1 h 30 m 40 s gives "1
-        /// hours 30 minutes", and anything under a minute is reported as 1 minute.
+        /// Whole hours, days included, and the Minutes component are read. For example, 1 h 30 m 40 s
+        /// gives "1 hours 30 minutes", and anything under a minute is reported as 1 minute.
         /// </summary>
         private string DownloadTime(TimeSpan totalTime)
         {
-            if (totalTime.Hours > 0)
+            if (totalTime.TotalHours >= 1)
             {
-                return String.Format("Approximate Download Time is: {0} hours {1} minutes",totalTime.Hours, totalTime.Minutes );
+                return String.Format("Approximate Download Time is: {0} hours {1} minutes",(int)totalTime.TotalHours, totalTime.Minutes );
             }
             else if (totalTime.Minutes > 0)
             {
@@ -969,7 +973,7 @@ namespace JaldaTra
                         }
                         else
                         {
-                            onfail("Unable to location {0}\r\nOn the local machine");
+                            onfail(String.Format("Unable to location {0}\r\nOn the local machine", fn));
                         }
                         onprogress = null;
                         ShowDownloadTestProgress = false;
@@ -989,7 +993,8 @@ namespace JaldaTra
                     {
                         double bytesin = double.Parse(pe.BytesReceived.ToString());
                         double totalbytes = double.Parse(pe.TotalBytesToReceive.ToString());
-                        double percentage = bytesin / totalbytes * 100;
+                        // As for a catalog, an unknown length (-1) parks the bar at 50.
+                        double percentage = totalbytes > 0 ? bytesin / totalbytes * 100 : 50;
                         DownLoadTestProgress = int.Parse(Math.Truncate(percentage).ToString());
                     };
                     ShowDownloadTestProgress = true;
