@@ -562,8 +562,8 @@ namespace EVDERIADataManager
 
         /// <summary>
         /// Returns the path of dname.dwg extracted to TempLocation, or null when on-demand loading
-        /// fails or the local archive lacks it. In on-demand mode it also starts fetching the matching 3D drawing in the
-        /// background, so a later Get3dDrawing finds it locally.
+        /// fails or the local archive lacks it. In on-demand mode it also starts fetching the
+        /// matching 3D drawing in the background, so a later Get3dDrawing finds it locally.
         /// </summary>
         public string Get2dDrawing(string dname, string dname3d, string CatCode)
         {

@@ -456,10 +456,10 @@ namespace EVDERIADataManager
                     Uri source = new Uri(baseuri, new Uri(dziploc, UriKind.Relative));
                     try
                     {
-                        // oncompletion and onfail go with this download to client_DownloadFileCompleted.
-                        // The completion action copies only the entry named dname + ".dwg" into
-                        // the local archive, reopened since zip is disposed by then, and then
-                        // deletes the temporary zip.
+                        // oncompletion and onfail go with this download to
+                        // client_DownloadFileCompleted. The completion action copies only the entry
+                        // named dname + ".dwg" into the local archive, reopened since zip is
+                        // disposed by then, and then deletes the temporary zip.
                         oncompletion = new Action(() =>
                             {
                                 using (ZipFile tempzip = ZipFile.Read(zpath))
