@@ -46,8 +46,6 @@ namespace EVDERIADataManager
         }
 
         private WebClient client;
-        private Action oncompletion;
-        private Action<string> onfail;
 
         /// <summary>
         /// Ensures the folders exist, creates the client, then chooses the base: the disc folder
@@ -514,7 +512,7 @@ namespace EVDERIADataManager
 
                 try
                 {
-                    oncompletion = () =>
+                    Action oncompletion = () =>
                     {
                         using (ZipFile tmpzfile = ZipFile.Read(zpath))
                         {
@@ -540,7 +538,7 @@ namespace EVDERIADataManager
                         CleanTemp(zpath);
                     };
 
-                    onfail = (msg) =>
+                    Action<string> onfail = (msg) =>
                     {
                         MessageBox.Show("Could not download file.\r\n" + msg, "Renlelia EVDERIA");
                     };

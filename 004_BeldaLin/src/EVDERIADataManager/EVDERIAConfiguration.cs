@@ -31,8 +31,6 @@ namespace EVDERIADataManager
         /// </summary>
         static Uri baseuri = null;
         private WebClient client;
-        Action oncompletion = null;
-        Action<string> onfail = null;
         bool isChanged = false;
 
         public bool IsChanged
@@ -460,7 +458,7 @@ namespace EVDERIADataManager
                         // client_DownloadFileCompleted. The completion action copies only the entry
                         // named dname + ".dwg" into the local archive, reopened since zip is
                         // disposed by then, and then deletes the temporary zip.
-                        oncompletion = new Action(() =>
+                        Action oncompletion = new Action(() =>
                             {
                                 using (ZipFile tempzip = ZipFile.Read(zpath))
                                 {
@@ -479,7 +477,7 @@ namespace EVDERIADataManager
                                 }
                                 CleanTemp(zpath);
                             });
-                        onfail = ((string msg) =>
+                        Action<string> onfail = ((string msg) =>
                             {
                                 MessageBox.Show("Could not download file.\r\n" + msg, "Renlelia EVDERIA");
                                 return;
