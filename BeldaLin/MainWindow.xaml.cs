@@ -174,13 +174,13 @@ namespace BeldaLin
 
 			VistaSaveFileDialog dlg = new VistaSaveFileDialog();
 
-			dlg.DefaultExt = Path.GetExtension((file));
+			dlg.DefaultExt = Path.GetExtension(file);
 			// For a ".dxf" file this gives "dxf Files|*.dxf|All Files|*.*".
 			dlg.Filter = dlg.DefaultExt.TrimStart(new[] { '.' }) + " Files|*" + dlg.DefaultExt + "|All Files|*.*";
 			dlg.FileName = Path.GetFileName(file);
 			bool? result = dlg.ShowDialog();
 
-			if ((result == true)) {
+			if (result == true) {
 				// Skip the delete when the chosen path is the source file itself, or the source
 				// would be lost; File.Move throws if the destination already exists.
 				if (File.Exists(dlg.FileName) && !string.Equals(Path.GetFullPath(dlg.FileName), Path.GetFullPath(file), StringComparison.OrdinalIgnoreCase))

@@ -647,7 +647,7 @@ namespace BeldaLin
             // removes from both ends. For example, 6 spaces gives level 2, 7 gives 3, and none
             // gives 0. The subtraction of nLMod keeps the division exact before rounding up.
             int nLMod=(nLen1-nLen2)%3;
-            nLevel=Convert.ToInt32((nLen1-nLen2-nLMod)/3);
+            nLevel=(nLen1-nLen2-nLMod)/3;
             if (nLMod > 0) nLevel++;
             return nLevel;
         }

@@ -379,7 +379,7 @@ namespace EVDERIADataManager
                             // Math.Round defaults to banker's rounding: 156.5 shows as 156, and
                             // 157.5 shows as 158.
                             status =
-                                $"Update Available [{Convert.ToInt32( ( Math.Round( totalLibSize ) ) )}MB]";
+                                $"Update Available [{Convert.ToInt32( Math.Round( totalLibSize ) )}MB]";
 
                         }
                     }
@@ -392,7 +392,7 @@ namespace EVDERIADataManager
                 else
                 {
                     status =
-                           $"Will Download [{Convert.ToInt32( ( Math.Round( totalLibSize ) ) )}MB]";
+                           $"Will Download [{Convert.ToInt32( Math.Round( totalLibSize ) )}MB]";
                 }
             }
             else

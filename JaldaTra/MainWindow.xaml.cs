@@ -779,11 +779,11 @@ namespace JaldaTra
                 // WebClient reports TotalBytesToReceive as -1 when the server sends no length, and
                 // then the bar is parked at 50. Otherwise, for example, 3,000,000 of 12,000,000
                 // bytes gives 25.
-                double bytesin = double.Parse( e.BytesReceived.ToString() );
-                double totalbytes = double.Parse( e.TotalBytesToReceive.ToString() );
+                double bytesin = e.BytesReceived;
+                double totalbytes = e.TotalBytesToReceive;
                 if( totalbytes > 0 ) {
                     double percentage = bytesin / totalbytes * 100;
-                    curLib.progress = int.Parse( Math.Truncate( percentage ).ToString() );
+                    curLib.progress = (int)Math.Truncate( percentage );
                 } else {
                     curLib.progress = 50;
                 }
@@ -991,11 +991,11 @@ namespace JaldaTra
                     };
                     onprogress = (System.Net.DownloadProgressChangedEventArgs pe) =>
                     {
-                        double bytesin = double.Parse(pe.BytesReceived.ToString());
-                        double totalbytes = double.Parse(pe.TotalBytesToReceive.ToString());
+                        double bytesin = pe.BytesReceived;
+                        double totalbytes = pe.TotalBytesToReceive;
                         // As for a catalog, an unknown length (-1) parks the bar at 50.
                         double percentage = totalbytes > 0 ? bytesin / totalbytes * 100 : 50;
-                        DownLoadTestProgress = int.Parse(Math.Truncate(percentage).ToString());
+                        DownLoadTestProgress = (int)Math.Truncate(percentage);
                     };
                     ShowDownloadTestProgress = true;
                     // Without a test file named in the configuration, no request is made and the
@@ -1071,8 +1071,7 @@ namespace JaldaTra
             // there once the download finishes.
             oncompletion= () =>
             {
-                MasterEVDERIAConfiguration sCfg = new MasterEVDERIAConfiguration();
-                sCfg = MasterEVDERIAConfiguration.LoadConfiguration(mcfgFile);
+                MasterEVDERIAConfiguration sCfg = MasterEVDERIAConfiguration.LoadConfiguration(mcfgFile);
                 bool needsUpdate = Configuration.Merge(sCfg);
                 if (needsUpdate)
                 {

@@ -46,7 +46,7 @@ namespace ZendeNia
                 _ps.Size = new System.Drawing.Size(300, 600);
                 _ps.MinimumSize = new System.Drawing.Size(290, 400);
                 // Docking is allowed on the left or right side only.
-                _ps.DockEnabled = (DockSides)(DockSides.Left | DockSides.Right);
+                _ps.DockEnabled = DockSides.Left | DockSides.Right;
 
                 // Create the control
                 EVDERIAPaletteControl fps = new EVDERIAPaletteControl();

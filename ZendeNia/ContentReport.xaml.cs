@@ -72,7 +72,7 @@ namespace ZendeNia
             System.Windows.Controls.PrintDialog pDialog = new System.Windows.Controls.PrintDialog();
             // ShowDialog returns a nullable bool; a dialog closed without choosing counts as
             // cancel.
-            if ((bool)pDialog.ShowDialog().GetValueOrDefault())
+            if (pDialog.ShowDialog().GetValueOrDefault())
             {
                 pDialog.PrintDocument(((IDocumentPaginatorSource)doc).DocumentPaginator, "Contoso EVDERIA Drawing Content Report");
             }
@@ -85,7 +85,7 @@ namespace ZendeNia
             if (string.IsNullOrEmpty(filename)) return;
 
             // writes content to filename
-            File.WriteAllText(filename, BuildTXT().ToString());
+            File.WriteAllText(filename, BuildTXT());
         }
 
         private void ButtonExportCSV_Click(object sender, RoutedEventArgs e)
@@ -95,7 +95,7 @@ namespace ZendeNia
             if (string.IsNullOrEmpty(filename)) return;
 
             // writes content to filename
-            File.WriteAllText(filename, BuildCSV().ToString());
+            File.WriteAllText(filename, BuildCSV());
         }
 
         private void ButtonExportSIF_Click(object sender, RoutedEventArgs e)

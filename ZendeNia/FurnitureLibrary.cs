@@ -378,7 +378,7 @@ namespace ZendeNia
 
             foreach (ProductGroup pg in Groups)
             {
-                if (((ISearchable)pg).Search(searchString))
+                if (pg.Search(searchString))
                     matched = true;
             }
 
@@ -401,7 +401,7 @@ namespace ZendeNia
                 return ((ISearchable)obj).Show;
             };
             foreach (ProductGroup pg in Groups)
-                ((ISearchable)pg).Refresh();
+                pg.Refresh();
             cg.Refresh();
         }
 

@@ -168,7 +168,7 @@ namespace ZendeNia
             aSL = aSL.Trim();
             int temp = aSLLen - aSL.Length;
             int mod = temp % 3;
-            TocLevel = Convert.ToInt32((temp - mod) / 3);
+            TocLevel = (temp - mod) / 3;
             if (mod > 0)
                 TocLevel++;
             return TocLevel;

@@ -55,18 +55,18 @@ namespace EVDERIADataManager
         /// <summary>
         /// A change here also raises regloc and dllName, because both are derived from Version.
         /// </summary>
-        [DataMember(Order = (int)1)]
+        [DataMember(Order = 1)]
         public string Version { get { return m_version; } set { if (string.Equals(m_version, value)) return; m_version = value; IsChanged = true; OnPropertyChanged("regloc"); OnPropertyChanged("dllName"); OnPropertyChanged("Version"); } }
-        [DataMember(Order = (int)2)]
+        [DataMember(Order = 2)]
         public string Description { get { return m_description; } set { if (string.Equals(m_description, value)) return; m_description = value; IsChanged = true; OnPropertyChanged("Description"); } }
-        [DataMember(Order = (int)3)]
+        [DataMember(Order = 3)]
         public bool AutoLoad { get { return m_autoLoad; } set { if (m_autoLoad == value) return; m_autoLoad = value; IsChanged = true; OnPropertyChanged("AutoLoad"); } }
         /// <summary>
         /// Turning this on forces AutoLoad on as well; turning it off leaves AutoLoad as it is.
         /// </summary>
-        [DataMember(Order = (int)4)]
+        [DataMember(Order = 4)]
         public bool ShowPaletteOnStart { get { return m_showPaletteOnStart; } set { if (m_showPaletteOnStart == value) return; m_showPaletteOnStart = value; IsChanged = true; OnShowPaletteOnStartChanged(); OnPropertyChanged("ShowPaletteOnStart"); } }
-        [DataMember(Order = (int)5)]
+        [DataMember(Order = 5)]
         public string ProductKey { get { return m_productKey; } set { if (string.Equals(m_productKey, value)) return; m_productKey = value; IsChanged = true; OnPropertyChanged("regloc"); OnPropertyChanged("ProductKey"); } }
         /// <summary>
         /// For example, Version "R19.1" with ProductKey "ACAD-X" gives

@@ -458,7 +458,7 @@ namespace EVDERIADataManager
                         // client_DownloadFileCompleted. The completion action copies only the entry
                         // named dname + ".dwg" into the local archive, reopened since zip is
                         // disposed by then, and then deletes the temporary zip.
-                        Action oncompletion = new Action(() =>
+                        Action oncompletion = () =>
                             {
                                 using (ZipFile tempzip = ZipFile.Read(zpath))
                                 {
@@ -476,12 +476,12 @@ namespace EVDERIADataManager
                                     }
                                 }
                                 CleanTemp(zpath);
-                            });
-                        Action<string> onfail = ((string msg) =>
+                            };
+                        Action<string> onfail = (string msg) =>
                             {
                                 MessageBox.Show("Could not download file.\r\n" + msg, "Renlelia EVDERIA");
                                 return;
-                            });
+                            };
                         client.DownloadFileAsync(source, zpath, Tuple.Create(oncompletion, onfail));
                     }
                     catch (Exception e)
