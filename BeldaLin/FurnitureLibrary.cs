@@ -24,7 +24,7 @@ namespace BeldaLin
         /// The configuration behind CatCode, IsValid and Include3D. The LibraryConfig setter also
         /// raises change notices for those three getters, which have no setters of their own.
         /// </summary>
-        private FurnitureLibraryConfiguration _librayConfig;
+        private FurnitureLibraryConfiguration _libraryConfig;
 
         private bool _show = false;
         private bool _isExpanded = false;
@@ -40,11 +40,11 @@ namespace BeldaLin
 
         private FurnitureLibraryConfiguration LibraryConfig
         {
-            get { return _librayConfig; }
+            get { return _libraryConfig; }
             set
             {
-                if (_librayConfig == value) return;
-                _librayConfig = value;
+                if (_libraryConfig == value) return;
+                _libraryConfig = value;
 
                 //OnPropertyChanged doesn't work for getters
                 OnPropertyChanged("CatCode");

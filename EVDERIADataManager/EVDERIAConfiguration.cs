@@ -134,18 +134,18 @@ namespace EVDERIADataManager
         }
 
 
-        private string _llocation;
+        private string _localLibraryLocation;
 
         [DataMember(Order = 1)]
         public string LocalLibraryLocation
         {
-            get { return _llocation; }
+            get { return _localLibraryLocation; }
             set
             {
-                if (string.Equals(_llocation, value, StringComparison.Ordinal))
+                if (string.Equals(_localLibraryLocation, value, StringComparison.Ordinal))
                     return;
 
-                _llocation = value;
+                _localLibraryLocation = value;
                 IsChanged = true;
                 RaisePropertyChanged(PropertyChangeArgs.LocalLibraryLocation);
             }

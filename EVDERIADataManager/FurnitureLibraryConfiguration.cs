@@ -92,12 +92,12 @@ namespace EVDERIADataManager
         /// </summary>
         private string _catcode
         {
-            get => _catcode0;
+            get => _catalogCode;
             set
             {
-                if( !string.Equals( _catcode0, value, StringComparison.Ordinal ) )
+                if( !string.Equals( _catalogCode, value, StringComparison.Ordinal ) )
                 {
-                    _catcode0 = value;
+                    _catalogCode = value;
                     IsChanged = true;
                     RaisePropertyChanged(PropertyChangeArgs.CatalogCode);
                     RaisePropertyChanged(PropertyChangeArgs.Zip2DFileName);
@@ -447,7 +447,7 @@ namespace EVDERIADataManager
         #region Private Variables
 
         private bool _isChanged = false;
-        private string _catcode0;
+        private string _catalogCode;
         private string _description;
         private string _publicationDate;
         private DownloadMode _loadMode;

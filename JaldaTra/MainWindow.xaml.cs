@@ -793,11 +793,11 @@ namespace JaldaTra
         FurnitureLibraryConfiguration curLib = null;
         private void NextInQueue()
         {
-            Uri ddload = null;
+            Uri downloadUri = null;
             // Entries that only delete a local file start no download, so the loop keeps going
             // until one request has started or both queues are empty. Each completed request
             // re-enters through oncompletion or onfail.
-            while (ddload == null && (fileQueue.Count > 0 || downloadQueue.Count > 0))
+            while (downloadUri == null && (fileQueue.Count > 0 || downloadQueue.Count > 0))
             {
                 if (fileQueue.Count == 0) 
                 {
@@ -838,38 +838,38 @@ namespace JaldaTra
                 {
                     case "si":
                         curLib.status = "Downloading";
-                        ddload = new Uri(baseuri, new Uri(curLib.ZipSIFFileName, UriKind.Relative));
+                        downloadUri = new Uri(baseuri, new Uri(curLib.ZipSIFFileName, UriKind.Relative));
                         break;
                     case"2d":
                         if (curLib.LoadMode == DownloadMode.PreDownload)
                         {
                             curLib.status = "Downloading 2D";
-                            ddload = new Uri(baseuri, new Uri(curLib.Zip2DFileName, UriKind.Relative));
+                            downloadUri = new Uri(baseuri, new Uri(curLib.Zip2DFileName, UriKind.Relative));
                         }
                         else 
                         {
                             // In On Demand mode the local 2D file is removed rather than kept, so
                             // only the SIF stays cached for that library.
                             File.Delete( locfile );
-                            ddload = null;
+                            downloadUri = null;
                         }
                             break;
                     case "3d":
                         if (curLib.LoadMode == DownloadMode.PreDownload && curLib.Include3D)
                         {
                             curLib.status = "Downloading 3D";
-                            ddload = new Uri(baseuri, new Uri(curLib.Zip3DFileName, UriKind.Relative));
+                            downloadUri = new Uri(baseuri, new Uri(curLib.Zip3DFileName, UriKind.Relative));
                         }
                         else
                         {
                             File.Delete( locfile );
-                            ddload = null;
+                            downloadUri = null;
                         }
                             break;
                     default:
                         break;
                 }
-                if (ddload != null)
+                if (downloadUri != null)
                 {
                     // This picks the file that will be the last real download of the last queued
                     // library, and only then is oncompletion switched to FinishDownload. With the
@@ -886,12 +886,12 @@ namespace JaldaTra
                             };
                         } 
                     }
-                    client.DownloadFileAsync(ddload, locfile);
+                    client.DownloadFileAsync(downloadUri, locfile);
                 }
             }
             // Nothing was started: the queues are done, also when their last entries made no
             // request or the last file failed.
-            if (ddload == null)
+            if (downloadUri == null)
                 FinishDownload();
         }
 
@@ -1003,10 +1003,10 @@ namespace JaldaTra
                     if( !string.IsNullOrEmpty( Configuration.DownloadTestFile ) )
                     {
                         String fileToSave = Path.Combine( Configuration.TempLocation, Configuration.DownloadTestFile );
-                        Uri ddload = new Uri( baseuri, new Uri( Configuration.DownloadTestFile, UriKind.Relative ) );
+                        Uri downloadUri = new Uri( baseuri, new Uri( Configuration.DownloadTestFile, UriKind.Relative ) );
                         watch.Start();
                         IsNotBusy = false;
-                        client.DownloadFileAsync( ddload, fileToSave );
+                        client.DownloadFileAsync( downloadUri, fileToSave );
                     } else
                         onfail( "Master configuration has not been updated yet. Time estimate is not available" );
 
@@ -1095,8 +1095,8 @@ namespace JaldaTra
             };
             // The request is started before the overlay is reset. The label is preset here so the
             // next Begin Downloads click opens with the testing text.
-            Uri ddload = new Uri(baseuri, new Uri("MasterEVDERIAConfiguration.xml", UriKind.Relative));
-            client.DownloadFileAsync(ddload, mcfgFile);
+            Uri downloadUri = new Uri(baseuri, new Uri("MasterEVDERIAConfiguration.xml", UriKind.Relative));
+            client.DownloadFileAsync(downloadUri, mcfgFile);
             ShowDownloadTest = false;
             ShowDownloadTestProgress = false;
             DownLoadTestProgress = 0;

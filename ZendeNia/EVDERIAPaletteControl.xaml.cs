@@ -293,7 +293,7 @@ namespace ZendeNia
         /// Blocks the palette until the library manager exits, then reloads the configuration and
         /// rebuilds toc the same way as on load.
         /// </summary>
-        private void buttonLayerManager_Click(object sender, RoutedEventArgs e)
+        private void buttonLibraryManager_Click(object sender, RoutedEventArgs e)
         {
             String dir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(System.IO.Path.Combine(dir, "JaldaTra.exe"));

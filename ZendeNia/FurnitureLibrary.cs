@@ -171,7 +171,7 @@ namespace ZendeNia
 
         public FurnitureLibrary(EVDERIADataManager.FurnitureLibraryConfiguration flConfig)
         {
-            Stream path;
+            Stream stream;
             string line;
             string[] tokens = null;
             string code = "";
@@ -194,10 +194,10 @@ namespace ZendeNia
                 }
                 // internally it reads the catalog and then starts looking into the products by that
                 // get toc table 
-                path = sd.GetToc();
+                stream = sd.GetToc();
                 // TOC file: the first line holds the catalog title after '='; each later line is
                 // code=value, SL for a group and PN for a part number.
-                using (StreamReader fs_Toc = new StreamReader(path))
+                using (StreamReader fs_Toc = new StreamReader(stream))
                 {
                     if (fs_Toc != null)
                     {
@@ -287,10 +287,10 @@ namespace ZendeNia
                 }
 
                 // Parse the product file, store the hashkeys for future lookup
-                path = sd.GetProduct();
+                stream = sd.GetProduct();
                 // Product file: a PN line selects the current product and the DH, PD, PV, 3D, GC
                 // and NT lines after it fill it in; lines before the first PN are ignored.
-                using (StreamReader fs_Product = new StreamReader(path))
+                using (StreamReader fs_Product = new StreamReader(stream))
                 {
                     if (fs_Product != null)
                     {

@@ -166,9 +166,9 @@ namespace ZendeNia
             int TocLevel = 0;
             int aSLLen = aSL.Length;
             aSL = aSL.Trim();
-            int temp = aSLLen - aSL.Length;
-            int mod = temp % 3;
-            TocLevel = (temp - mod) / 3;
+            int trimmed = aSLLen - aSL.Length;
+            int mod = trimmed % 3;
+            TocLevel = (trimmed - mod) / 3;
             if (mod > 0)
                 TocLevel++;
             return TocLevel;

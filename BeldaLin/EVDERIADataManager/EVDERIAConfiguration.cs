@@ -512,9 +512,9 @@ namespace EVDERIADataManager
                     DwgWriter.Write(dwgfilename, model);
                     return dwgfilename;
                 case "Dxf":
-                    string dtoolPath = Path.Combine(Path.GetDirectoryName(dwgfilename), Path.GetFileNameWithoutExtension(dwgfilename) + ".dxf");
-                    DxfWriter.Write(dtoolPath, model);
-                    return dtoolPath;
+                    string dxfPath = Path.Combine(Path.GetDirectoryName(dwgfilename), Path.GetFileNameWithoutExtension(dwgfilename) + ".dxf");
+                    DxfWriter.Write(dxfPath, model);
+                    return dxfPath;
                 default:
                     return null;
             }
@@ -530,11 +530,11 @@ namespace EVDERIADataManager
         {
             string tdwg =  dname + ".dwg";
             string tfile = Path.Combine(TempLocation, tdwg);
-            string dtoolPath = Path.Combine(TempLocation, dname + ".dxf");
+            string dxfPath = Path.Combine(TempLocation, dname + ".dxf");
             // Old copies are deleted first, so a failed extract or save cannot leave a stale file
             // that looks current.
             CleanTemp(tfile);
-            CleanTemp(dtoolPath);
+            CleanTemp(dxfPath);
             // The WebClient is shared, and a companion fetch may still be using it. Polling every
             // 100 ms waits for it before the local archives are read or rewritten.
             while (client.IsBusy)
@@ -642,13 +642,13 @@ namespace EVDERIADataManager
             }
             // Every exported [DataContract] type in the assembly is passed as a known type. This
             // lets subclasses stored in the graph serialize.
-            List<Type> knwonTypes = new List<Type>();
+            List<Type> knownTypes = new List<Type>();
             Assembly assembly = this.GetType().Assembly;
             foreach (Type type in assembly.GetExportedTypes())
             {
                 object[] dataContract = type.GetCustomAttributes(typeof(DataContractAttribute), true);
                 if (dataContract.Length != 0)
-                    knwonTypes.Add(type);
+                    knownTypes.Add(type);
             }
             // The XML is first written to memory and then reloaded through XElement before saving,
             // so the file on disk ends up indented.
@@ -656,7 +656,7 @@ namespace EVDERIADataManager
             {
                 using (XmlTextWriter xmlWriter = new XmlTextWriter(ms, System.Text.Encoding.UTF8))
                 {
-                    DataContractSerializer serializer = new DataContractSerializer(this.GetType(), knwonTypes);
+                    DataContractSerializer serializer = new DataContractSerializer(this.GetType(), knownTypes);
 
                     // Pretty print the XML
                     xmlWriter.Formatting = System.Xml.Formatting.Indented;
@@ -680,17 +680,17 @@ namespace EVDERIADataManager
             EVDERIAConfiguration cfg = null;
             if (File.Exists(pCfgPath))
             {
-                List<Type> knwonTypes = new List<Type>();
+                List<Type> knownTypes = new List<Type>();
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 foreach (Type type in assembly.GetExportedTypes())
                 {
                     object[] dataContract = type.GetCustomAttributes(typeof(DataContractAttribute), true);
                     if (dataContract.Length != 0)
-                        knwonTypes.Add(type);
+                        knownTypes.Add(type);
                 }
                 using (FileStream fs = File.Open(pCfgPath, FileMode.Open, FileAccess.Read))
                 {
-                    DataContractSerializer serializer = new DataContractSerializer(typeof(EVDERIAConfiguration), knwonTypes);
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(EVDERIAConfiguration), knownTypes);
                     cfg = serializer.ReadObject(fs) as EVDERIAConfiguration;
                 }
             }

@@ -64,8 +64,8 @@ namespace EVDERIADataManager
         {
             List<Type> listTypes = new List<Type>();
 
-            var ass = GetType().Assembly;
-            foreach (Type t in ass.GetExportedTypes())
+            var assembly = GetType().Assembly;
+            foreach (Type t in assembly.GetExportedTypes())
             {
                 var customAtts = t.GetCustomAttributes(typeof(DataContractAttribute), true);
                 if (customAtts.Length > 0)
@@ -103,8 +103,8 @@ namespace EVDERIADataManager
             {
                 List<Type> listTypes = new List<Type>();
 
-                var ass = System.Reflection.Assembly.GetExecutingAssembly();
-                foreach (Type t in ass.GetExportedTypes())
+                var assembly = System.Reflection.Assembly.GetExecutingAssembly();
+                foreach (Type t in assembly.GetExportedTypes())
                 {
                     var customAtts = t.GetCustomAttributes(typeof(DataContractAttribute), true);
                     if (customAtts.Length > 0)

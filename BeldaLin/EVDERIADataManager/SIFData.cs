@@ -56,8 +56,8 @@ namespace EVDERIADataManager
             try
             {
                 // The ".2" entry holds product data; failures here also yield null.
-                var toc = zip[$"{catCode}.2"];
-                return toc.OpenReader();
+                var productEntry = zip[$"{catCode}.2"];
+                return productEntry.OpenReader();
             }
             catch
             {
