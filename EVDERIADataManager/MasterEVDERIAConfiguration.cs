@@ -145,20 +145,20 @@ namespace EVDERIADataManager
 
             if( File.Exists( pCfgPath ) )
             {
-                var lst = new List<Type>();
+                var knownTypes = new List<Type>();
 
                 foreach( var type in Assembly.GetExecutingAssembly().GetExportedTypes() )
                 {
                     if( type.GetCustomAttributes( typeof(DataContractAttribute), true ).Length != 0 )
                     {
-                        lst.Add( type );
+                        knownTypes.Add( type );
                     }
                 }
 
-                using( var srdr = File.Open( pCfgPath, FileMode.Open, FileAccess.Read ) )
+                using( var stream = File.Open( pCfgPath, FileMode.Open, FileAccess.Read ) )
                 {
-                    var ser = new DataContractSerializer( typeof(MasterEVDERIAConfiguration), lst );
-                    result = ser.ReadObject( srdr ) as MasterEVDERIAConfiguration;
+                    var serializer = new DataContractSerializer( typeof(MasterEVDERIAConfiguration), knownTypes );
+                    result = serializer.ReadObject( stream ) as MasterEVDERIAConfiguration;
                 }
             }
             else
